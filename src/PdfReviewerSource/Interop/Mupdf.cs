@@ -1,0 +1,6 @@
+using System.Runtime.ConstrainedExecution;
+
+namespace PdfReviewer
+{
+    public delegate void MupdfProgressDelegate(int pagesConvertedCount);
+}

@@ -1,0 +1,5 @@
+namespace PdfReviewer
+{
+    public delegate void ProgressDelegate(double portionCompleted);
+    public delegate void ProgressNotifyingTask(object argument, ProgressDelegate progressDelegate);
+}
