@@ -17,4 +17,8 @@ namespace PdfReviewer
         {
         }
     }
+
+    public class VersionException : Exception
+    {
+    }
 }

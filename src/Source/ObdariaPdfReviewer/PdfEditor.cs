@@ -1,5 +1,6 @@
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
@@ -37,6 +38,12 @@ namespace PdfReviewer
 		#endregion
 
 		private PdfDocument m_document;
+
+		static PdfEditor()
+		{
+			GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+			GlobalFontSettings.FallbackFontResolver = new PdfSharp.Snippets.Font.FailsafeFontResolver();
+		}
 
 		public PdfEditor()
 		{
@@ -149,8 +156,8 @@ namespace PdfReviewer
 
 			XTextFormatter textFormatter = new XTextFormatter(graphics);
 			textFormatter.Alignment = XParagraphAlignment.Left;
-			XFont font = new XFont("Verdana", 6, XFontStyle.Regular);
-			double fontHeight = font.GetHeight(graphics);
+			XFont font = new XFont("Verdana", 6, XFontStyleEx.Regular);
+			double fontHeight = font.GetHeight();
 
 			// Note anchor: the text selection end point or rectangle selection bottom right (one character width) point
 			XPoint anchor = new XPoint(

@@ -55,7 +55,9 @@ namespace PdfReviewer
 				process.StandardInput.Close();
 			}
 
-			var result = new ExecuteResult() { StandardOutput = process.StandardOutput.ReadToEnd(), StandardError = process.StandardError.ReadToEnd(), ExitCode = process.ExitCode };
+			var result = new ExecuteResult() { StandardOutput = process.StandardOutput.ReadToEnd(), StandardError = process.StandardError.ReadToEnd() };
+			process.WaitForExit();
+			result.ExitCode = process.ExitCode;
 			return result;
 		}
 

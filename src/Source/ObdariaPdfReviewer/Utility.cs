@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.IO.Compression;
 
 namespace PdfReviewer
 {
@@ -87,6 +89,38 @@ namespace PdfReviewer
 				return symbol - 'A';
 			else
 				return symbol - '0' + 26;
+		}
+	}
+
+	internal static class EventUtility
+	{
+		public static void RaiseEvent<T>(object sender, EventHandler<T> handler, T args) where T : EventArgs
+		{
+			if (handler != null)
+				handler(sender, args);
+		}
+	}
+
+	internal static class CompressionUtility
+	{
+		public static byte[] Compress(byte[] data)
+		{
+			using (var compressed = new MemoryStream())
+			{
+				using (var gzip = new GZipStream(compressed, CompressionMode.Compress))
+					gzip.Write(data, 0, data.Length);
+				return compressed.ToArray();
+			}
+		}
+
+		public static byte[] Decompress(byte[] gzipData)
+		{
+			using (var gzip = new GZipStream(new MemoryStream(gzipData), CompressionMode.Decompress))
+			using (var decompressed = new MemoryStream())
+			{
+				gzip.CopyTo(decompressed);
+				return decompressed.ToArray();
+			}
 		}
 	}
 }
