@@ -44,10 +44,16 @@ namespace PdfReviewer
                 gsProgressMonitorer = new GhostscriptProgressMonitorer();
                 gsProgressMonitorer.Start(destinationPath, fileNamePrefix + "*.png", statusDelegate);
             }
-            Shell.Execute(s_ghostScriptPath, args);
-            if (statusDelegate != null)
+            try
             {
-                gsProgressMonitorer.Stop();
+                Shell.Execute(s_ghostScriptPath, args);
+            }
+            finally
+            {
+                if (statusDelegate != null)
+                {
+                    gsProgressMonitorer.Stop();
+                }
             }
         }
     }

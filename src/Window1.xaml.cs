@@ -155,7 +155,7 @@ namespace PdfReviewer
                 if (result == MessageBoxResult.Yes)
                 {
                     ExecuteSaveDocumentCommand();
-                    cancel = false;
+                    cancel = this.DocumentContext.IsReviewDirty; // the save was cancelled or failed
                 }
                 else if (result == MessageBoxResult.Cancel)
                 {
@@ -510,7 +510,15 @@ namespace PdfReviewer
                 else if (files.Length == 1)
                 {
                     e.Handled = true;
-                    this.Dispatcher.BeginInvoke((Action)(() => this.LoadPdfDocument(files[0])));
+                    this.Dispatcher.BeginInvoke((Action)(() =>
+                        {
+                            bool cancel;
+                            ExecuteAskToSaveCommand(out cancel);
+                            if (!cancel)
+                            {
+                                this.LoadPdfDocument(files[0]);
+                            }
+                        }));
                     return;
                 }
                 MessageBox.Show(

@@ -27,14 +27,19 @@ namespace PdfReviewer
                 monitorer.Start(destinationPath, fileNamePrefix + "*.png", statusDelegate);
             }
 
-            var result = Shell.Execute(s_path, arguments);
-
-            // Save extracted text
-            File.WriteAllText(Path.Combine(destinationPath, "ExtractedText.txt"), result.StandardOutput);
-
-            if (statusDelegate != null)
+            try
             {
-                monitorer.Stop();
+                var result = Shell.Execute(s_path, arguments);
+
+                // Save extracted text
+                File.WriteAllText(Path.Combine(destinationPath, "ExtractedText.txt"), result.StandardOutput);
+            }
+            finally
+            {
+                if (statusDelegate != null)
+                {
+                    monitorer.Stop();
+                }
             }
         }
 

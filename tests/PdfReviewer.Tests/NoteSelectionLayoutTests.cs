@@ -37,6 +37,17 @@ namespace PdfReviewer.Tests
             Assert.Equal(new Rect(0.5, 0.75, 0.25, 0.125), Assert.Single(layout.GetPageSelectionLayout(0).Rectangles));
             Assert.Equal(1, layout.AnchorPage);
             Assert.Equal(new Point(0.375, 0.625), layout.Anchor);
+
+            // A text sub-selection that covers no text adds nothing
+            var document = new Document() { OcrDocument = new OcrDocument() };
+            document.OcrDocument.Pages.Add(new OcrImage());
+            selection = new CompositeSelection();
+            selection.Selections.Add(Rectangle(0, 0.5, 0.75));
+            selection.Selections.Add(new TextSelection() { Beginning = new SelectionPoint(0, 0, 0), Ending = new SelectionPoint(0, 1, 1) });
+
+            layout = NoteSelectionLayout.Create(selection, document);
+
+            Assert.Equal(new Rect(0.5, 0.75, 0.25, 0.125), Assert.Single(Assert.Single(layout.PageSelections).Rectangles));
         }
     }
 }

@@ -48,6 +48,8 @@ namespace PdfReviewer
 			foreach (var subSelection in selection.Selections)
 			{
 				currentSelection = Create(subSelection, document);
+				if (currentSelection == null) // a text selection that covers no text
+					continue;
 
 				foreach (var pageSelection in currentSelection.PageSelections)
 				{
@@ -102,11 +104,12 @@ namespace PdfReviewer
 				pageSelection = new NoteSelectionLayoutForPage() { Page = pageIndex };
 
 				ocrPage = document.OcrDocument.Pages[pageIndex];
+				// pages before the ending run to the page's end, pages after the beginning from the page's start
 				ocrSelectionRectangles = Ocr.GetSelectionRectangles(ocrPage,
-					selection.Beginning.X,
-					selection.Beginning.Y,
-					selection.Ending.X,
-					selection.Ending.Y);
+					pageIndex == selection.Beginning.Page ? selection.Beginning.X : 0,
+					pageIndex == selection.Beginning.Page ? selection.Beginning.Y : 0,
+					pageIndex == selection.Ending.Page ? selection.Ending.X : 1,
+					pageIndex == selection.Ending.Page ? selection.Ending.Y : 1);
 
 				if (ocrSelectionRectangles.Count == 0)
 					return null;

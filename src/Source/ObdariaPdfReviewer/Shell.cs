@@ -55,7 +55,8 @@ namespace PdfReviewer
 				process.StandardInput.Close();
 			}
 
-			var result = new ExecuteResult() { StandardOutput = process.StandardOutput.ReadToEnd(), StandardError = process.StandardError.ReadToEnd() };
+			var standardError = process.StandardError.ReadToEndAsync(); // read alongside the output, so that neither pipe fills and blocks the process
+			var result = new ExecuteResult() { StandardOutput = process.StandardOutput.ReadToEnd(), StandardError = standardError.Result };
 			process.WaitForExit();
 			result.ExitCode = process.ExitCode;
 			return result;
