@@ -225,7 +225,7 @@ namespace PdfReviewer
             GetPdfImageFiles(storedPdfPath, null);
 
             // Perform OCR
-            OcrDocument ocrDocumentProcessed = Ocr.ProcessViaTextExtraction2(storedDirectory, storedPdfPath, pagesBounds, progressDelegate);
+            OcrDocument ocrDocumentProcessed = Ocr.ProcessViaTextExtraction(storedDirectory, storedPdfPath, pagesBounds, progressDelegate);
 
             // Special case report: never below 1
             if (progressDelegate != null)

@@ -29,7 +29,7 @@ namespace PdfReviewer.Tests
         {
             string directory = Path.Combine(Path.GetDirectoryName(pdfPath), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(directory);
-            var page = Ocr.ProcessViaTextExtraction2(directory, pdfPath, new PdfEditor(pdfPath).GetPagesBounds(), null).Pages[pageIndex];
+            var page = Ocr.ProcessViaTextExtraction(directory, pdfPath, new PdfEditor(pdfPath).GetPagesBounds(), null).Pages[pageIndex];
             page.Refresh();
             return page;
         }
