@@ -272,7 +272,7 @@ namespace PdfReviewer
             }
             else
             {
-                if (info.Version > 1)
+                if (info.Version > PdfEmbeddedInfo.CurrentVersion)
                 {
                     throw new VersionException();
                 }
@@ -378,7 +378,7 @@ namespace PdfReviewer
             try
             {
                 var info = new PdfEmbeddedInfo();
-                info.Version = 1;
+                info.Version = PdfEmbeddedInfo.CurrentVersion;
                 info.Annotated = true;
                 info.OriginalFileHash = this.DocumentContext.Document.OriginalFileHash;
                 info.Review = this.DocumentContext.Review;
