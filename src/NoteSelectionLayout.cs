@@ -43,15 +43,15 @@ namespace PdfReviewer
 		{
 			NoteSelectionLayout layout = new NoteSelectionLayout();
 
-			NoteSelectionLayout currentSelection;
+			NoteSelectionLayout subSelectionLayout;
 			NoteSelectionLayoutForPage pageSelectionLayout;
 			foreach (var subSelection in selection.Selections)
 			{
-				currentSelection = Create(subSelection, document);
-				if (currentSelection == null) // a text selection that covers no text
+				subSelectionLayout = Create(subSelection, document);
+				if (subSelectionLayout == null) // a text selection that covers no text
 					continue;
 
-				foreach (var pageSelection in currentSelection.PageSelections)
+				foreach (var pageSelection in subSelectionLayout.PageSelections)
 				{
 					pageSelectionLayout = layout.GetPageSelectionLayout(pageSelection.Page);
 					if (pageSelectionLayout == null)
@@ -62,10 +62,10 @@ namespace PdfReviewer
 
 					pageSelectionLayout.Rectangles.AddRange(pageSelection.Rectangles);
 
-					if (layout.CompareAnchorTo(currentSelection) == -1) // sub selection is new anchor
+					if (layout.CompareAnchorTo(subSelectionLayout) == -1) // sub selection is new anchor
 					{
-						layout.Anchor = currentSelection.Anchor;
-						layout.AnchorPage = currentSelection.AnchorPage;
+						layout.Anchor = subSelectionLayout.Anchor;
+						layout.AnchorPage = subSelectionLayout.AnchorPage;
 					}
 				}
 			}

@@ -10,8 +10,8 @@ namespace PdfReviewer
     /// </summary>
     public partial class NotesPanel : Panel
     {
-		public bool Rearanged { set; get; }
-        private double s_spacing = 2;
+		public bool Rearranged { set; get; }
+        private double m_spacing = 2;
 
         public NotesPanel()
         {
@@ -23,15 +23,15 @@ namespace PdfReviewer
             double calculatedHeight = 0;
 
             double desiredTop;
-            double arangedTop;
+            double arrangedTop;
             foreach (NoteControl child in this.Children.Cast<NoteControl>())
             {
                 desiredTop = child.GetDesiredTop(1);
-                arangedTop = Math.Max(calculatedHeight, desiredTop);
+                arrangedTop = Math.Max(calculatedHeight, desiredTop);
 
                 child.Measure(new Size(availableSize.Width, availableSize.Height - calculatedHeight));
 
-                calculatedHeight = Math.Min(availableSize.Height, arangedTop + child.DesiredSize.Height + s_spacing);
+                calculatedHeight = Math.Min(availableSize.Height, arrangedTop + child.DesiredSize.Height + m_spacing);
             }
 
             var desiredSize = new Size(double.IsPositiveInfinity(availableSize.Width) ? 100 : availableSize.Width, double.IsPositiveInfinity(availableSize.Height) ? calculatedHeight : availableSize.Height);
@@ -57,10 +57,10 @@ namespace PdfReviewer
                 child.ActualLeft = arrangeRect.Left;
                 child.ActualTop = arrangeRect.Top;
 
-                calculatedHeight = Math.Min(finalSize.Height, arrangeRect.Bottom + s_spacing);
+                calculatedHeight = Math.Min(finalSize.Height, arrangeRect.Bottom + m_spacing);
             }
 
-            this.Rearanged = true;
+            this.Rearranged = true;
             return finalSize;
         }
     }

@@ -162,9 +162,9 @@ namespace PdfReviewer
 
         private void rightNotesPanel_LayoutUpdated(object sender, EventArgs e)
         {
-            if (rightNotesPanel.Rearanged)
+            if (rightNotesPanel.Rearranged)
             {
-                rightNotesPanel.Rearanged = false;
+                rightNotesPanel.Rearranged = false;
                 RedrawOverlayGraphics();
 
                 if (ParentWindow.SelectedNote != null)

@@ -164,7 +164,7 @@ namespace PdfReviewer
 				drawingArea.Left + selectionLayout.Anchor.X * originalPageWidth,
 				drawingArea.Top + selectionLayout.Anchor.Y * drawingArea.Height);
 
-			double minMonitorTop = Math.Max(minTop, anchor.Y - fontHeight); // when rendering the first note for a page, it'll make sure that the content of the note will start (not center) at the vertical position where the text selection is on the page
+			double noteTop = Math.Max(minTop, anchor.Y - fontHeight); // when rendering the first note for a page, it'll make sure that the content of the note will start (not center) at the vertical position where the text selection is on the page
 
 			double noteWidth = s_rightNoteMarginWidth - s_rightNoteLeftMargin - s_rightNoteRightMargin - s_rightNotePadding * 2;
 			double noteHeight = textFormatter.MeasureHeight(note.Text, font, noteWidth, XStringFormats.TopLeft);
@@ -173,7 +173,7 @@ namespace PdfReviewer
 			// Note bounds: positioned horizontally on the right margin of the page
 			XRect noteBounds = new XRect(
 				drawingArea.Left + drawingArea.Width - s_rightNoteMarginWidth + s_rightNoteLeftMargin + s_rightNotePadding,
-				minMonitorTop, // spaces the notes: align below the previous pdfPage note or start at the text selection's vertical position
+				noteTop, // spaces the notes: align below the previous pdfPage note or start at the text selection's vertical position
 				noteWidth, noteHeight);
 
 			XRect noteBackgroundBounds = noteBounds;
@@ -221,18 +221,18 @@ namespace PdfReviewer
 
 		private static string s_pdfRootElementName = "/XX_PdfReviewer_9A5E53AB4BB64064B6011750B49A4508"; // need to be able to quickly locate the pdf reviewer elements
 
-		private PdfDictionary GetRootStorageElement(PdfDocument m_document)
+		private PdfDictionary GetRootStorageElement(PdfDocument document)
 		{
 			PdfDictionary rootElement;
 
-			if (!m_document.Internals.Catalog.Elements.ContainsKey(s_pdfRootElementName))
+			if (!document.Internals.Catalog.Elements.ContainsKey(s_pdfRootElementName))
 			{
-				rootElement = new PdfDictionary(m_document);
-				m_document.Internals.Catalog.Elements[s_pdfRootElementName] = rootElement;
+				rootElement = new PdfDictionary(document);
+				document.Internals.Catalog.Elements[s_pdfRootElementName] = rootElement;
 			}
 			else
 			{
-				rootElement = (PdfDictionary)m_document.Internals.Catalog.Elements[s_pdfRootElementName];
+				rootElement = (PdfDictionary)document.Internals.Catalog.Elements[s_pdfRootElementName];
 			}
 
 			return rootElement;

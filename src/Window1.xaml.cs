@@ -475,11 +475,11 @@ namespace PdfReviewer
             RefreshPages();
         }
 
-        void CreateNote(Selection slection)
+        void CreateNote(Selection selection)
         {
             var note = new Note() {
                 Text = "",
-                Selection = slection,
+                Selection = selection,
             };
 
             var layout = NoteSelectionLayout.Create(note.Selection, this.DocumentContext.Document);
