@@ -1,5 +1,3 @@
-using System.Runtime.ConstrainedExecution;
-
 namespace PdfReviewer
 {
     public delegate void GhostscriptProgressDelegate(int pagesConvertedCount);

@@ -1,5 +1,3 @@
-using System.Runtime.ConstrainedExecution;
-
 namespace PdfReviewer
 {
     public delegate void MupdfProgressDelegate(int pagesConvertedCount);

@@ -134,12 +134,11 @@ namespace PdfReviewer
 
 		public int CompareAnchorTo(NoteSelectionLayout layout)
 		{
-			NoteSelectionLayout me = this, other = layout;
-			var result = me.AnchorPage.CompareTo(other.AnchorPage);
+			var result = this.AnchorPage.CompareTo(layout.AnchorPage);
 			if (result == 0)
-				result = me.Anchor.Y.CompareTo(other.Anchor.Y);
+				result = this.Anchor.Y.CompareTo(layout.Anchor.Y);
 			if (result == 0)
-				result = me.Anchor.X.CompareTo(other.Anchor.X);
+				result = this.Anchor.X.CompareTo(layout.Anchor.X);
 
 			return result;
 		}

@@ -24,7 +24,7 @@ namespace PdfReviewer
 
             double desiredTop;
             double arrangedTop;
-            foreach (NoteControl child in this.Children.Cast<NoteControl>())
+            foreach (NoteControl child in this.Children)
             {
                 desiredTop = child.GetDesiredTop(1);
                 arrangedTop = Math.Max(calculatedHeight, desiredTop);
@@ -46,7 +46,7 @@ namespace PdfReviewer
             double actualTop;
             Size desiredSize;
             Rect arrangeRect;
-            foreach (NoteControl child in this.Children.Cast<NoteControl>())
+            foreach (NoteControl child in this.Children)
             {
                 desiredTop = child.GetDesiredTop(finalSize.Height);
                 actualTop = Math.Max(calculatedHeight, desiredTop);

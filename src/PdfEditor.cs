@@ -101,7 +101,7 @@ namespace PdfReviewer
 			if (m_document == null)
 				throw new InvalidOperationException("No document is open.");
 
-			var notes = info.Review.Notes.Select(note => note).ToList();
+			var notes = info.Review.Notes.ToList();
 
 			m_document.Version = Math.Max(14, m_document.Version); // XGraphics.FromPdfPage requires at least Version 1.4, raise the level for this PDF
 

@@ -171,7 +171,7 @@ namespace PdfReviewer
             if (freshCreate)
             {
                 Mupdf.ConvertToPng(pdfStoredPath, directory, s_pageImageFileNamePrefix, progressDelegate != null ? (MupdfProgressDelegate)progressDelegate.Invoke : null);
-                imageFiles = Directory.GetFiles(directory, s_pageImageFileNamePrefix + "*.png").ToArray();
+                imageFiles = Directory.GetFiles(directory, s_pageImageFileNamePrefix + "*.png");
                 Array.Sort(imageFiles);
 
                 File.WriteAllText(imageConversionStatusPath, "");
@@ -180,7 +180,7 @@ namespace PdfReviewer
             }
             else
             {
-                imageFiles = Directory.GetFiles(directory, s_pageImageFileNamePrefix + "*.png").ToArray();
+                imageFiles = Directory.GetFiles(directory, s_pageImageFileNamePrefix + "*.png");
                 Array.Sort(imageFiles);
                 return imageFiles;
             }

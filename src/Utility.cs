@@ -19,10 +19,8 @@ namespace PdfReviewer
 				else // last iteration
 					dataPoint = data[dataIndex];
 
-				// take 5 bits
-				uint mask = UIntSubstring(dataPoint, bitOffset, 5);
-				// convert to a base32 value
-				int base32Value = (int)mask;
+				// take 5 bits as a base32 value
+				int base32Value = (int)UIntSubstring(dataPoint, bitOffset, 5);
 
 				builder.Append(IntToBase32Symbol(base32Value));
 

@@ -409,7 +409,6 @@ namespace PdfReviewer
 
             foreach (UIElement child in pagesStackPanel.Children)
             {
-                var pageView = (PageView)child;
                 if (this.SelectedNote != null)
                 {
                     this.DocumentContext.Review.Notes.Remove(this.SelectedNote);
